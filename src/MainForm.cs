@@ -352,12 +352,12 @@ namespace AVUpdaterUi
         /// <returns>The path to execute.</returns>
         private static string GetTargetPath(string[] upgradePaths)
         {
-            // Keys sort by UTC creation time, so Last is the newest file. Add throws
-            // ArgumentException when two files share a creation time.
+            // Keys sort by UTC creation time, so Last is the newest file. A file that shares a
+            // creation time with an earlier one takes its place.
             var upgradePathSet = new SortedDictionary<DateTime, string>();
             foreach (var upgradePath in upgradePaths)
             {
-                upgradePathSet.Add(new FileInfo(upgradePath).CreationTimeUtc, upgradePath);
+                upgradePathSet[new FileInfo(upgradePath).CreationTimeUtc] = upgradePath;
             }
 
             return upgradePathSet.Last().Value;
